@@ -139,7 +139,7 @@ namespace WcfTalvaZa
             else
             {
                 string query = "exec LoginUser @p0, @p1";
-                UserModel user = this.ReadData<UserModel>(query, userInput.Email, userInput.Password);
+                UserModel user = this.ReadDataNew<UserModel>(query, userInput.Email, userInput.Password);
                 if (user != null)
                 {
                     loginResult.Status = (int)Status.OK;
