@@ -11,3 +11,8 @@ INSERT INTO MENU (RESTAURANT_ID, DESCRIPTION, NOTE) VALUES (1, 'Menu del giorno'
 INSERT INTO Category (CATEGORY) VALUES ('Primi'), ('Secondi');
 INSERT INTO Food (PIATTO, DESCRIPTION) VALUES ('Carbonara', 'Guanciale e uova'), ('Amatriciana', 'Pomodoro'), ('Saltimbocca', 'Vitello');
 INSERT INTO MenuFood (MENU_ID, FOOD_ID, CATEGORY_ID, IsActive) VALUES (1, 1, 1, true), (1, 2, 1, true), (1, 3, 2, false);
+/* A second restaurant, with no owner, whose one dish line only the menu-update test changes. */
+INSERT INTO Restaurant (TITLE, ADDRESS, ID_COMUNE, ID_PROVINCIA, HIGHLIGHTS, CUSINIES, EMAIL)
+VALUES ('Pizza Roma', 'Via Nazionale 2', 1, 1, '3', 'Pizzeria', 'pizza@roma.example');
+INSERT INTO MENU (RESTAURANT_ID, DESCRIPTION) VALUES (2, 'Pizze');
+INSERT INTO MenuFood (MENU_ID, FOOD_ID, CATEGORY_ID, IsActive) VALUES (2, 1, 1, false);

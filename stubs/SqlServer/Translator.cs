@@ -13,7 +13,7 @@ namespace SqlServerStub
     public static class Translator
     {
         private static readonly Regex ExecStatement = new Regex(@"^\s*exec(ute)?\s+([\w\.\[\]]+)\s*(.*)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
-        private static readonly Regex NamedArgument = new Regex(@"^@(\w+)\s*=\s*(.+)$", RegexOptions.Singleline);
+        private static readonly Regex Argument = new Regex(@"\G\s*(?:@(\w+)\s*=\s*)?('(?:[^']|'')*'|[-+]?\d[\d\.]*|@\w+|null\b)\s*(,)?", RegexOptions.IgnoreCase);
 
         public static List<string> Statements(string batch)
         {
@@ -77,55 +77,26 @@ namespace SqlServerStub
                 statements.Add(text);
                 return;
             }
+            // The argument list ends at the first value that no comma follows; what comes after it
+            // is the next statement.
             List<string> arguments = new List<string>();
-            foreach (string argument in SplitArguments(exec.Groups[3].Value))
+            int position = exec.Groups[3].Index;
+            Match argument;
+            do
             {
-                Match named = NamedArgument.Match(argument);
-                arguments.Add(named.Success ? Quote(named.Groups[1].Value) + " => " + named.Groups[2].Value : argument);
+                argument = Argument.Match(text, position);
+                if (!argument.Success)
+                {
+                    break;
+                }
+                string value = argument.Groups[2].Value;
+                arguments.Add(argument.Groups[1].Success ? Quote(argument.Groups[1].Value) + " => " + value : value);
+                position = argument.Index + argument.Length;
             }
+            while (argument.Groups[3].Success);
             statements.Add("SELECT * FROM " + FunctionName(exec.Groups[2].Value) + "(" + string.Join(", ", arguments) + ")");
-        }
-
-        private static List<string> SplitArguments(string text)
-        {
-            List<string> arguments = new List<string>();
-            StringBuilder current = new StringBuilder();
-            int depth = 0;
-            int i = 0;
-            while (i < text.Length)
-            {
-                char c = text[i];
-                if (c == '\'')
-                {
-                    int end = LiteralEnd(text, i);
-                    current.Append(text, i, end - i);
-                    i = end;
-                    continue;
-                }
-                if (c == '(')
-                {
-                    depth++;
-                }
-                else if (c == ')')
-                {
-                    depth--;
-                }
-                if (c == ',' && depth == 0)
-                {
-                    arguments.Add(current.ToString().Trim());
-                    current.Clear();
-                }
-                else
-                {
-                    current.Append(c);
-                }
-                i++;
-            }
-            if (current.ToString().Trim().Length > 0)
-            {
-                arguments.Add(current.ToString().Trim());
-            }
-            return arguments;
+            StringBuilder rest = new StringBuilder(text.Substring(position));
+            Add(statements, rest);
         }
 
         private static int LiteralEnd(string text, int start)
