@@ -1,14 +1,15 @@
 #!/usr/bin/env bash
-# Starts everything the service needs, then the service on http://127.0.0.1:$HTTP_PORT/TalvaZa.svc/:
-# PostgreSQL with the database of db/ loaded, the SQL Server stand-in (stubs/SqlServer), the SMTP
-# server that keeps mail in $MAIL_DIR, mono's FastCGI ASP.NET host serving src/, and nginx in front.
+# Installs what is missing (scripts/install.sh), then starts everything the service needs and
+# the service on http://127.0.0.1:$HTTP_PORT/TalvaZa.svc/: PostgreSQL with the database of db/
+# loaded, the SQL Server stand-in (stubs/SqlServer), the SMTP server that keeps mail in $MAIL_DIR,
+# mono's FastCGI ASP.NET host serving src/, and nginx in front.
 # Everything runs in the background; scripts/stop.sh ends it. Settings (environment, with defaults):
 # RUN_DIR, PG_PORT, TDS_PORT (also in src/Web.config), SMTP_PORT (also in src/Web.config),
 # FCGI_PORT, HTTP_PORT, MAIL_DIR.
 set -euo pipefail
 top=$(cd "$(dirname "$0")/.." && pwd)
 export RUN_DIR=${RUN_DIR:-/tmp/talvaza}
-export PG_PORT=${PG_PORT:-5432}
+export PG_PORT=${PG_PORT:-5433}
 export TDS_PORT=${TDS_PORT:-1433}
 SMTP_PORT=${SMTP_PORT:-2525}
 FCGI_PORT=${FCGI_PORT:-9000}
@@ -18,6 +19,7 @@ DB=talvaza
 export PGPASSWORD=talvaza
 pgbin=$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -n 1)
 
+"$top/scripts/install.sh"
 "$top/scripts/stop.sh"
 mkdir -p "$RUN_DIR" "$MAIL_DIR/tmp" "$MAIL_DIR/new" "$MAIL_DIR/cur"
 install -d -o postgres "$RUN_DIR/pgsocket"

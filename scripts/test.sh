@@ -4,14 +4,13 @@
 # Ends with the line "N passed, N failed".
 set -euo pipefail
 top=$(cd "$(dirname "$0")/.." && pwd)
-"$top/scripts/install.sh"
 export RUN_DIR=${RUN_DIR:-/tmp/talvaza-test}
 export MAIL_DIR=$RUN_DIR/mail
 "$top/scripts/stop.sh"
 rm -rf "$RUN_DIR"
 trap '"$top/scripts/stop.sh"' EXIT
 "$top/scripts/start.sh"
-PGPASSWORD=talvaza psql -q -v ON_ERROR_STOP=1 -h 127.0.0.1 -p "${PG_PORT:-5432}" -U talvaza -d talvaza -f "$top/tests/seed.sql"
+PGPASSWORD=talvaza psql -q -v ON_ERROR_STOP=1 -h 127.0.0.1 -p "${PG_PORT:-5433}" -U talvaza -d talvaza -f "$top/tests/seed.sql"
 
 dotnet build "$top/tests/WcfTalvaZa.Tests.csproj" -nologo -v q
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe)

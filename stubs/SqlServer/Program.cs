@@ -2,7 +2,7 @@
  * Stand-in for SQL Server, which cannot be had here: a small TDS 7.4 server on loopback that
  * hands every statement on to PostgreSQL, where the data and the procedures live. It listens on
  * 127.0.0.1:TDS_PORT (1433 by default) and reaches PostgreSQL on PG_HOST:PG_PORT
- * (127.0.0.1:5432 by default) with the login, password and database of each LOGIN7.
+ * (127.0.0.1:5433 by default) with the login, password and database of each LOGIN7.
  * It is not the real server: it knows only what the service's SqlClient calls need.
  */
 using System;
@@ -20,7 +20,7 @@ namespace SqlServerStub
             Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             int port = int.Parse(Setting("TDS_PORT", "1433"));
             string pgHost = Setting("PG_HOST", "127.0.0.1");
-            string pgPort = Setting("PG_PORT", "5432");
+            string pgPort = Setting("PG_PORT", "5433");
 
             TcpListener listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
