@@ -2,7 +2,7 @@
 # Installs the Debian packages the service needs to build, run and be tested: Mono (the .NET
 # Framework runtime), its FastCGI ASP.NET host, nginx, PostgreSQL and the aiosmtpd SMTP server.
 set -euo pipefail
-packages="mono-complete mono-fastcgi-server4 nginx postgresql python3-aiosmtpd"
+packages="mono-complete mono-fastcgi-server4 nginx postgresql python3-aiosmtpd curl"
 missing=""
 for p in $packages; do
     dpkg -s "$p" >/dev/null 2>&1 || missing="$missing $p"

@@ -13,7 +13,7 @@ trap '"$top/scripts/stop.sh"' EXIT
 PGPASSWORD=talvaza psql -q -v ON_ERROR_STOP=1 -h 127.0.0.1 -p "${PG_PORT:-5433}" -U talvaza -d talvaza -f "$top/tests/seed.sql"
 
 dotnet build "$top/tests/WcfTalvaZa.Tests.csproj" -nologo -v q
-runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe)
+runner=$(dotnet nuget locals global-packages -l | sed "s/^global-packages: //")xunit.runner.console/2.9.3/tools/net472/xunit.console.exe
 set +e
 mono "$runner" "$top/tests/bin/Debug/net48/WcfTalvaZa.Tests.dll" -parallel none | tee "$RUN_DIR/xunit.log"
 status=${PIPESTATUS[0]}
