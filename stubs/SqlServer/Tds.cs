@@ -4,7 +4,6 @@
  * Strings go out as nvarchar(max), the other values as the nullable fixed-size TDS types.
  */
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Numerics;
@@ -96,14 +95,6 @@ namespace SqlServerStub
             result.Type = type;
             switch (type)
             {
-                case 0x30: result.Value = (int)Byte(); break;
-                case 0x32: result.Value = Byte() != 0; break;
-                case 0x34: result.Value = (int)BitConverter.ToInt16(Bytes(2), 0); break;
-                case 0x38: result.Value = Int32(); break;
-                case 0x7F: result.Value = BitConverter.ToInt64(Bytes(8), 0); break;
-                case 0x3E: result.Value = BitConverter.ToDouble(Bytes(8), 0); break;
-                case 0x3B: result.Value = (double)BitConverter.ToSingle(Bytes(4), 0); break;
-                case 0x3D: result.Value = DateTimeValue(Bytes(8)); break;
                 case 0x26:
                 case 0x68:
                 case 0x6D:
@@ -150,21 +141,6 @@ namespace SqlServerStub
                         }
                         int length = Int32();
                         result.Value = length < 0 ? null : Decode(type, Bytes(length));
-                        break;
-                    }
-                case 0x28:
-                    {
-                        int length = Byte();
-                        result.Value = length == 0 ? null : (object)DateFromDays(Bytes(3));
-                        break;
-                    }
-                case 0x29:
-                case 0x2A:
-                case 0x2B:
-                    {
-                        int scale = Byte();
-                        int length = Byte();
-                        result.Value = length == 0 ? null : (object)TimeValue(type, scale, Bytes(length));
                         break;
                     }
                 default:
@@ -266,34 +242,6 @@ namespace SqlServerStub
             }
             decimal value = decimal.Parse(digits, CultureInfo.InvariantCulture);
             return raw[0] == 1 ? value : -value;
-        }
-
-        private static DateTime DateFromDays(byte[] raw)
-        {
-            return new DateTime(1, 1, 1).AddDays(raw[0] | (raw[1] << 8) | (raw[2] << 16));
-        }
-
-        private static object TimeValue(byte type, int scale, byte[] raw)
-        {
-            int timeLength = scale <= 2 ? 3 : (scale <= 4 ? 4 : 5);
-            long units = 0;
-            for (int i = timeLength - 1; i >= 0; i--)
-            {
-                units = (units << 8) | raw[i];
-            }
-            TimeSpan time = TimeSpan.FromTicks(units * (long)Math.Pow(10, 7 - scale));
-            if (type == 0x29)
-            {
-                return time;
-            }
-            byte[] days = new byte[3];
-            Array.Copy(raw, timeLength, days, 0, 3);
-            DateTime value = DateFromDays(days).Add(time);
-            if (type == 0x2B)
-            {
-                return new DateTimeOffset(value, TimeSpan.Zero).ToOffset(TimeSpan.FromMinutes(BitConverter.ToInt16(raw, timeLength + 3)));
-            }
-            return value;
         }
     }
 
