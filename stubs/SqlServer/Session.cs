@@ -453,8 +453,7 @@ namespace SqlServerStub
                 case 0x6A:
                 case 0x6C:
                 case 0x6E: return NpgsqlDbType.Numeric;
-                case 0x6F:
-                case 0x2A: return NpgsqlDbType.Timestamp;
+                case 0x6F: return NpgsqlDbType.Timestamp;
                 case 0xA5:
                 case 0xAD: return NpgsqlDbType.Bytea;
                 default: return NpgsqlDbType.Text;
