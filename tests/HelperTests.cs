@@ -161,6 +161,35 @@ namespace WcfTalvaZa.Tests
         }
 
         [Fact]
+        public void executeTransaction_runs_queries_that_no_semicolon_separates()
+        {
+            int userId = (int)Service.SignUp("Tina")["UserId"];
+            string where = " WHERE USER_ID = " + userId;
+            SQLServer sql = new SQLServer(ConnectionString);
+            sql.addQueryInTransaction("UPDATE Users SET NAME = 'Tina T'" + where);
+            sql.addQueryInTransaction("UPDATE Users SET LAST_LOGIN = 'ieri'" + where);
+            Assert.True(sql.executeTransaction() > 0, sql.ExceptionMessage);
+            Assert.Equal(1, sql.executeScalarQuery("SELECT count(*) FROM Users" + where + " AND NAME = 'Tina T' AND LAST_LOGIN = 'ieri'"));
+
+            SQLServer failing = new SQLServer(ConnectionString);
+            failing.addQueryInTransaction("UPDATE Users SET NAME = 'Tina U'" + where);
+            failing.addQueryInTransaction("INSERT INTO Users (EMAIL, PASSWORD) VALUES ('marco@trattoria.example', 'x')");
+            Assert.Equal(-1, failing.executeTransaction());
+            Assert.Contains("users_email_key", failing.ExceptionMessage);
+            Assert.Equal(0, sql.executeScalarQuery("SELECT count(*) FROM Users" + where + " AND NAME = 'Tina U'"));
+        }
+
+        [Fact]
+        public void GetNextFieldId_gives_the_next_id_or_minus_one_for_an_unknown_column()
+        {
+            SQLServer sql = new SQLServer(ConnectionString);
+            int last = sql.executeScalarQuery("SELECT max(USER_ID) FROM Users");
+            Assert.Equal(last + 1, sql.GetNextFieldId("Users", "USER_ID"));
+            Assert.Equal(-1, sql.GetNextFieldId("Users", "NO_SUCH_COLUMN"));
+            Assert.Contains("Invalid object or column name.", sql.ExceptionMessage);
+        }
+
+        [Fact]
         public void connection_and_login_checks_tell_good_from_bad()
         {
             SQLServer sql = new SQLServer();

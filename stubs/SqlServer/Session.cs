@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using Npgsql;
 using NpgsqlTypes;
 
@@ -349,40 +350,134 @@ namespace SqlServerStub
         }
 
         /// <summary>
-        /// Runs each statement and writes its result sets; stops at the first error.
+        /// Runs the statements of a batch in turn and writes their result sets; the variables it
+        /// DECLAREs join the parameters for the rest of the batch. Stops at the first error.
         /// </summary>
-        private void RunStatements(List<string> statements, List<NpgsqlParameter> parameters, TdsWriter reply, int doneToken)
+        private bool RunStatements(List<string> statements, List<NpgsqlParameter> parameters, TdsWriter reply, int doneToken)
         {
-            foreach (string sql in statements)
+            int index = 0;
+            while (index >= 0 && index < statements.Count)
             {
-                try
+                index = Run(statements, index, true, parameters, reply, doneToken);
+            }
+            return index >= 0;
+        }
+
+        /// <summary>
+        /// Runs the statement at index, or only steps over it when run is false, and returns the
+        /// index after it, or -1 after an error. IF runs the statement after it when its condition
+        /// holds, else the one after ELSE, if an ELSE follows.
+        /// </summary>
+        private int Run(List<string> statements, int index, bool run, List<NpgsqlParameter> parameters, TdsWriter reply, int doneToken)
+        {
+            if (index < 0 || index >= statements.Count)
+            {
+                return index;
+            }
+            Match condition = Translator.If.Match(statements[index]);
+            try
+            {
+                if (!condition.Success)
                 {
-                    using (NpgsqlCommand command = Command(sql, parameters))
-                    using (NpgsqlDataReader reader = command.ExecuteReader())
+                    return run && !Execute(statements[index], parameters, reply, doneToken) ? -1 : index + 1;
+                }
+                bool holds = run && (bool)Row("SELECT coalesce((" + condition.Groups[1].Value + "), false)", parameters)[0];
+                int next = Run(statements, index + 1, holds, parameters, reply, doneToken);
+                if (next >= 0 && next < statements.Count && Translator.Else.IsMatch(statements[next]))
+                {
+                    next = Run(statements, next + 1, run && !holds, parameters, reply, doneToken);
+                }
+                return next;
+            }
+            catch (Exception exc)
+            {
+                Error(reply, exc, doneToken);
+                return -1;
+            }
+        }
+
+        private bool Execute(string sql, List<NpgsqlParameter> parameters, TdsWriter reply, int doneToken)
+        {
+            List<string> targets = new List<string>();
+            string query = Translator.Assignments(sql, targets);
+            string executed = Translator.ExecutedSql(sql);
+            Match raise = Translator.RaiseError.Match(sql);
+            if (Translator.Declare.IsMatch(sql))
+            {
+                foreach (Match variable in Translator.Variable.Matches(sql))
+                {
+                    parameters.Add(new NpgsqlParameter(variable.Groups[1].Value, NpgsqlDbType.Text) { Value = DBNull.Value });
+                }
+            }
+            else if (query != null)
+            {
+                // Each row assigns its values in turn; with no row the variables keep theirs.
+                using (NpgsqlCommand command = Command(query, parameters))
+                using (NpgsqlDataReader reader = command.ExecuteReader())
+                {
+                    while (reader.Read())
                     {
-                        bool results = false;
-                        do
+                        for (int i = 0; i < targets.Count; i++)
                         {
-                            if (reader.FieldCount == 0 || (reader.FieldCount == 1 && reader.GetDataTypeName(0) == "void"))
+                            int at = parameters.FindIndex(p => string.Equals(p.ParameterName, targets[i], StringComparison.OrdinalIgnoreCase));
+                            if (at < 0)
                             {
-                                continue;
+                                throw new InvalidOperationException("Must declare the scalar variable \"@" + targets[i] + "\".");
                             }
-                            int rows = WriteResultSet(reader, reply);
-                            reply.Done(doneToken, DONE_MORE | DONE_COUNT, CMD_SELECT, rows);
-                            results = true;
-                        }
-                        while (reader.NextResult());
-                        if (!results && reader.RecordsAffected >= 0)
-                        {
-                            reply.Done(doneToken, DONE_MORE | DONE_COUNT, 0, reader.RecordsAffected);
+                            parameters[at] = reader.IsDBNull(i)
+                                ? new NpgsqlParameter(targets[i], parameters[at].NpgsqlDbType) { Value = DBNull.Value }
+                                : new NpgsqlParameter(targets[i], reader.GetValue(i));
                         }
                     }
                 }
-                catch (Exception exc)
+            }
+            else if (raise.Success)
+            {
+                object[] values = Row("SELECT " + raise.Groups[1].Value, parameters);
+                int severity = Convert.ToInt32(values[1]);
+                reply.Message(severity > 10 ? 0xAA : 0xAB, 50000, severity, Convert.ToString(values[0]));
+                reply.Done(doneToken, DONE_MORE | (severity > 10 ? DONE_ERROR : 0), 0, 0);
+            }
+            else if (executed != null)
+            {
+                string text = Convert.ToString(Row("SELECT " + executed, parameters)[0]);
+                return RunStatements(Translator.Statements(text), new List<NpgsqlParameter>(), reply, doneToken);
+            }
+            else
+            {
+                using (NpgsqlCommand command = Command(sql, parameters))
+                using (NpgsqlDataReader reader = command.ExecuteReader())
                 {
-                    Error(reply, exc, doneToken);
-                    return;
+                    bool results = false;
+                    do
+                    {
+                        if (reader.FieldCount == 0 || (reader.FieldCount == 1 && reader.GetDataTypeName(0) == "void"))
+                        {
+                            continue;
+                        }
+                        int rows = WriteResultSet(reader, reply);
+                        reply.Done(doneToken, DONE_MORE | DONE_COUNT, CMD_SELECT, rows);
+                        results = true;
+                    }
+                    while (reader.NextResult());
+                    if (!results && reader.RecordsAffected >= 0)
+                    {
+                        reply.Done(doneToken, DONE_MORE | DONE_COUNT, 0, reader.RecordsAffected);
+                    }
                 }
+            }
+            return true;
+        }
+
+        private object[] Row(string sql, List<NpgsqlParameter> parameters)
+        {
+            using (NpgsqlCommand command = Command(sql, parameters))
+            using (NpgsqlDataReader reader = command.ExecuteReader())
+            {
+                reader.Read();
+                object[] values = new object[reader.FieldCount];
+                reader.GetValues(values);
+                return values;
             }
         }
 

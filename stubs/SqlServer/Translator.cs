@@ -1,7 +1,11 @@
 /*
  * Part of the SQL Server stand-in: the little T-SQL it translates for PostgreSQL. A batch is cut
- * into statements at ';' and at each EXEC/EXECUTE; "EXEC Name a, @x = b" becomes
- * "SELECT * FROM Name(a, "x" => b)"; N'...' literals lose their N. All else passes unchanged.
+ * into statements at ';' and where a statement keyword (SELECT, INSERT, UPDATE, DELETE, DECLARE,
+ * IF, ELSE, RAISERROR, EXEC) stands at the top level, unless it goes on with the statement before
+ * (INSERT ... SELECT, UNION [ALL] SELECT); "EXEC Name a, @x = b" becomes
+ * "SELECT * FROM Name(a, "x" => b)"; N'...' literals lose their N and [name] becomes "name".
+ * It also names the statements that Session runs itself: DECLARE, SELECT @v = ..., IF/ELSE,
+ * RAISERROR and EXEC sp_executesql. All else passes unchanged.
  */
 using System;
 using System.Collections.Generic;
@@ -12,18 +16,32 @@ namespace SqlServerStub
 {
     public static class Translator
     {
-        private static readonly Regex ExecStatement = new Regex(@"^\s*exec(ute)?\s+([\w\.\[\]]+)\s*(.*)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        private static readonly Regex ExecStatement = new Regex(@"^\s*exec(ute)?\s+([\w\.\[\]""]+)\s*(.*)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         private static readonly Regex Argument = new Regex(@"\G\s*(?:@(\w+)\s*=\s*)?('(?:[^']|'')*'|[-+]?\d[\d\.]*|@\w+|null\b)\s*(,)?", RegexOptions.IgnoreCase);
+        private static readonly Regex Assignment = new Regex(@"(^select\s+|,\s*)@(\w+)\s*=", RegexOptions.IgnoreCase);
+        private static readonly HashSet<string> StatementWords = new HashSet<string>
+        {
+            "select", "insert", "update", "delete", "declare", "if", "else", "raiserror", "exec", "execute"
+        };
+
+        public static readonly Regex If = new Regex(@"^if\s+(.+)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        public static readonly Regex Else = new Regex(@"^else$", RegexOptions.IgnoreCase);
+        public static readonly Regex Declare = new Regex(@"^declare\s", RegexOptions.IgnoreCase);
+        public static readonly Regex Variable = new Regex(@"@(\w+)");
+        public static readonly Regex RaiseError = new Regex(@"^raiserror\s*\((.*)\)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
 
         public static List<string> Statements(string batch)
         {
             List<string> statements = new List<string>();
             StringBuilder current = new StringBuilder();
+            int depth = 0;
+            string first = null;
+            string previous = null;
+            bool insertWithoutRows = false;
             int i = 0;
             while (i < batch.Length)
             {
                 char c = batch[i];
-                bool wordStart = i == 0 || !IsWordChar(batch[i - 1]);
                 if (c == '\'')
                 {
                     int end = LiteralEnd(batch, i);
@@ -31,25 +49,94 @@ namespace SqlServerStub
                     i = end;
                     continue;
                 }
-                if (c == ';' || (wordStart && StartsWord(batch, i, "exec")))
+                if (c == '[')
+                {
+                    int end = i + 1;
+                    while (end < batch.Length && (batch[end] != ']' || (end + 1 < batch.Length && batch[end + 1] == ']')))
+                    {
+                        end += batch[end] == ']' ? 2 : 1;
+                    }
+                    current.Append(Quote(batch.Substring(i + 1, end - i - 1).Replace("]]", "]")));
+                    i = end + 1;
+                    continue;
+                }
+                if (c == ';')
                 {
                     Add(statements, current);
-                    if (c == ';')
-                    {
-                        i++;
-                        continue;
-                    }
+                    first = null;
+                    previous = null;
+                    insertWithoutRows = false;
+                    i++;
+                    continue;
                 }
-                if (wordStart && (c == 'N' || c == 'n') && i + 1 < batch.Length && batch[i + 1] == '\'')
+                depth += c == '(' ? 1 : c == ')' ? -1 : 0;
+                if (!IsWordChar(c) || (i > 0 && IsWordChar(batch[i - 1])))
+                {
+                    current.Append(c);
+                    i++;
+                    continue;
+                }
+                if ((c == 'N' || c == 'n') && i + 1 < batch.Length && batch[i + 1] == '\'')
                 {
                     i++;
                     continue;
                 }
-                current.Append(c);
-                i++;
+                int wordEnd = i;
+                while (wordEnd < batch.Length && IsWordChar(batch[wordEnd]))
+                {
+                    wordEnd++;
+                }
+                string word = batch.Substring(i, wordEnd - i).ToLowerInvariant();
+                if (depth == 0)
+                {
+                    bool continues = word == "select" && (insertWithoutRows || previous == "union" || previous == "all" || previous == "except" || previous == "intersect");
+                    if (StatementWords.Contains(word) && !continues)
+                    {
+                        Add(statements, current);
+                        first = word;
+                    }
+                    insertWithoutRows = first == "insert" && (word == "insert" || (insertWithoutRows && word != "select" && word != "values"));
+                    previous = word;
+                }
+                depth += word == "case" ? 1 : word == "end" ? -1 : 0;
+                current.Append(batch, i, wordEnd - i);
+                i = wordEnd;
             }
             Add(statements, current);
             return statements;
+        }
+
+        /// <summary>
+        /// For "SELECT @a = x, @b = y FROM ...", the query "SELECT x, y FROM ..." with a and b added
+        /// to targets; null for any other statement.
+        /// </summary>
+        public static string Assignments(string statement, List<string> targets)
+        {
+            Match first = Assignment.Match(statement);
+            if (!first.Success || first.Index != 0)
+            {
+                return null;
+            }
+            return Assignment.Replace(statement, m =>
+            {
+                targets.Add(m.Groups[2].Value);
+                return m.Groups[1].Value;
+            });
+        }
+
+        /// <summary>
+        /// The first argument of "EXEC sp_executesql ...", the text to run; null for any other
+        /// statement.
+        /// </summary>
+        public static string ExecutedSql(string statement)
+        {
+            Match exec = ExecStatement.Match(statement);
+            if (!exec.Success || !FunctionName(exec.Groups[2].Value).Equals("sp_executesql", StringComparison.OrdinalIgnoreCase))
+            {
+                return null;
+            }
+            Match argument = Argument.Match(statement, exec.Groups[3].Index);
+            return argument.Success ? argument.Groups[2].Value : null;
         }
 
         public static string Quote(string name)
@@ -72,7 +159,7 @@ namespace SqlServerStub
                 return;
             }
             Match exec = ExecStatement.Match(text);
-            if (!exec.Success)
+            if (!exec.Success || ExecutedSql(text) != null)
             {
                 statements.Add(text);
                 return;
@@ -116,12 +203,6 @@ namespace SqlServerStub
                 i++;
             }
             return text.Length;
-        }
-
-        private static bool StartsWord(string text, int at, string word)
-        {
-            return string.Compare(text, at, word, 0, word.Length, StringComparison.OrdinalIgnoreCase) == 0
-                && (at + word.Length == text.Length || !IsWordChar(text[at + word.Length]) || StartsWord(text, at + word.Length, "ute"));
         }
 
         private static bool IsWordChar(char c)
