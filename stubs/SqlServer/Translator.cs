@@ -35,7 +35,6 @@ namespace SqlServerStub
             List<string> statements = new List<string>();
             StringBuilder current = new StringBuilder();
             int depth = 0;
-            string first = null;
             string previous = null;
             bool insertWithoutRows = false;
             int i = 0;
@@ -63,7 +62,6 @@ namespace SqlServerStub
                 if (c == ';')
                 {
                     Add(statements, current);
-                    first = null;
                     previous = null;
                     insertWithoutRows = false;
                     i++;
@@ -93,9 +91,12 @@ namespace SqlServerStub
                     if (StatementWords.Contains(word) && !continues)
                     {
                         Add(statements, current);
-                        first = word;
+                        insertWithoutRows = word == "insert";
                     }
-                    insertWithoutRows = first == "insert" && (word == "insert" || (insertWithoutRows && word != "select" && word != "values"));
+                    else if (word == "select" || word == "values")
+                    {
+                        insertWithoutRows = false;
+                    }
                     previous = word;
                 }
                 depth += word == "case" ? 1 : word == "end" ? -1 : 0;
