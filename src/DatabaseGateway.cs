@@ -12,14 +12,14 @@ namespace WcfTalvaZa
 {
     /// <summary>
     /// Describes one command parameter before it becomes a provider parameter. The two-argument
-    /// constructor leaves type, size and direction at their default values, and
-    /// AddParametersToCommand copies all five fields as they are.
+    /// constructor makes an input parameter with no type, which the provider then infers from the
+    /// value; AddParametersToCommand copies the fields as they are and a type only where one is set.
     /// </summary>
     public class Parameter
     {
         public string name;
         public object value;
-        public DbType type;
+        public DbType? type;
         public int size;
         public ParameterDirection direction;
 
@@ -27,6 +27,7 @@ namespace WcfTalvaZa
         {
             this.name = name;
             this.value = value;
+            this.direction = ParameterDirection.Input;
         }
 
         public Parameter(string name, object value, DbType type, int size, ParameterDirection direction)
@@ -189,7 +190,10 @@ namespace WcfTalvaZa
                 parameter.ParameterName = item.name;
                 parameter.Size = item.size;
                 parameter.Direction = item.direction;
-                parameter.DbType = item.type;
+                if (item.type.HasValue)
+                {
+                    parameter.DbType = item.type.Value;
+                }
                 command.Parameters.Add(parameter);
             }
         }

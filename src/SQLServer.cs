@@ -46,8 +46,8 @@ namespace WcfTalvaZa
             szConnectStr = ConfigurationManager.ConnectionStrings[ConfigurationManager.AppSettings[DATABASE_CONNECTION_CONFIG_KEY]].ConnectionString;
             
             //CommandTimeout
-            String strTimeout = System.Configuration.ConfigurationManager.AppSettings[DATABASE_COMMAND_TIMEOUT].ToString();
-            if (strTimeout == "") { /* not timeout in config file */ }
+            String strTimeout = System.Configuration.ConfigurationManager.AppSettings[DATABASE_COMMAND_TIMEOUT];
+            if (String.IsNullOrEmpty(strTimeout)) { /* not timeout in config file */ }
             else { this.DB_COMMAND_TIMEOUT = Int32.Parse(strTimeout); }
 
             oComm.Parameters.Clear();
@@ -58,8 +58,8 @@ namespace WcfTalvaZa
             szConnectStr = strConn;
 
             //CommandTimeout
-            String strTimeout = System.Configuration.ConfigurationManager.AppSettings[DATABASE_COMMAND_TIMEOUT].ToString();
-            if (strTimeout == "") { /* not timeout in config file */ }
+            String strTimeout = System.Configuration.ConfigurationManager.AppSettings[DATABASE_COMMAND_TIMEOUT];
+            if (String.IsNullOrEmpty(strTimeout)) { /* not timeout in config file */ }
             else { this.DB_COMMAND_TIMEOUT = Int32.Parse(strTimeout); }
 
             oComm.Parameters.Clear();
@@ -380,7 +380,7 @@ namespace WcfTalvaZa
         {
             string parameter = "";
 
-            switch (System.Type.GetTypeCode(oValue.GetType()))
+            switch (System.Type.GetTypeCode(oValue == null ? null : oValue.GetType()))
             {
                 case TypeCode.Boolean:
                         parameter = (Convert.ToBoolean(oValue) == true) ? "1" : "0";
@@ -480,7 +480,7 @@ namespace WcfTalvaZa
         public void addParameterInTransaction(SqlDataType parameterType, Object oValue)
         {
             string parameter = "";
-            switch (System.Type.GetTypeCode(oValue.GetType()))
+            switch (System.Type.GetTypeCode(oValue == null ? null : oValue.GetType()))
             {
                 case TypeCode.Boolean:
                     parameter = "'" + ((Convert.ToBoolean(oValue) == true) ? "1" : "0") + "'";
@@ -600,7 +600,7 @@ namespace WcfTalvaZa
         public void addParameterInTransaction(SqlDataType parameterType, Object oValue, string parameterName)
         {
             string parameter = parameterName + " = ";
-            switch (System.Type.GetTypeCode(oValue.GetType()))
+            switch (System.Type.GetTypeCode(oValue == null ? null : oValue.GetType()))
             {
                 case TypeCode.Boolean:
                     parameter = parameter + "'" + ((Convert.ToBoolean(oValue) == true) ? "1" : "0") + "'";
@@ -770,6 +770,7 @@ namespace WcfTalvaZa
             }
             finally
             {
+                queryForTransaction = "";
                 if (trans != null)
                 {
                     trans.Dispose();
@@ -805,7 +806,7 @@ namespace WcfTalvaZa
 
             parameter.IsNullable = true;
 
-            switch (System.Type.GetTypeCode(oValue.GetType()))
+            switch (System.Type.GetTypeCode(oValue == null ? null : oValue.GetType()))
             {
                 case TypeCode.Boolean:
                     parameter.Value = Convert.ToBoolean(oValue);
@@ -876,7 +877,7 @@ namespace WcfTalvaZa
                     break;
 
                 case TypeCode.Object:
-                    parameter.Value = (DataTable)oValue;
+                    parameter.Value = oValue;
                     break;
 
                 default:
@@ -1097,9 +1098,15 @@ namespace WcfTalvaZa
             }
             else
             {
-                int nNextId = Convert.ToInt32(dr["NextId"].ToString());
-                objConn.Close();
-                return nNextId;
+                try
+                {
+                    int nNextId = Convert.ToInt32(dr["NextId"].ToString());
+                    return nNextId;
+                }
+                finally
+                {
+                    objConn.Close();
+                }
             }
 
         }

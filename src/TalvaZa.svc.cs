@@ -338,21 +338,28 @@ WHERE R.USER_ID = @p0";
             RestaurantsResponse restaurants = new RestaurantsResponse();
             string query = string.Empty;
             object[] queryValues = new object[0];
-            if (restaruantsRequest != null)
+            int type;
+            if (restaruantsRequest != null && int.TryParse(restaruantsRequest.Type, out type))
             {
                 query = "exec GetRestaurants @p0, @p1, @p2";
-                queryValues = new object[] { restaruantsRequest.UserId, restaruantsRequest.City, int.Parse(restaruantsRequest.Type) };
+                queryValues = new object[] { restaruantsRequest.UserId, restaruantsRequest.City, type };
             }
             else
             {
                 restaurants.Status = (int)Status.Error;
                 restaurants.Error = Error.NoInputData.ToString();
+                return restaurants;
             }
 
 
             var returnData = this.ReadData<List<RestaurantModel>>(query, queryValues);
             restaurants.Status = (int)Status.OK;
             restaurants.Error = string.Empty;
+            if (returnData == null)
+            {
+                restaurants.Status = (int)Status.Error;
+                restaurants.Error = Error.ConnectionToDBFaild.ToString();
+            }
             restaurants.Data = returnData;
             return restaurants;
         }
@@ -512,6 +519,7 @@ WHERE R.USER_ID = @p0";
 
                         cn.Open();
                         SqlDataReader reader = cmd.ExecuteReader();
+                        reader.Close();
                         userEmail = cmd.Parameters["@UserMail"].Value.ToString();
                         restEmail = cmd.Parameters["@RestMail"].Value.ToString();
                         cn.Close();
@@ -594,13 +602,20 @@ WHERE R.USER_ID = @p0";
             }
             else
             {
-                query = String.Format("exec GetRestaurants");
+                orderListResult.Status = (int)Status.Error;
+                orderListResult.Error = Error.NoInputData.ToString();
+                return orderListResult;
             }
 
             var returnData = this.ReadData<List<OrderModel>>(query, queryValues);
             orderListResult.Data = returnData;
             orderListResult.Status = (int)Status.OK;
             orderListResult.Error = string.Empty;
+            if (returnData == null)
+            {
+                orderListResult.Status = (int)Status.Error;
+                orderListResult.Error = Error.ConnectionToDBFaild.ToString();
+            }
 
             return orderListResult;
         }
@@ -617,13 +632,20 @@ WHERE R.USER_ID = @p0";
             }
             else
             {
-                query = String.Format("exec GetRestaurants");
+                orderListResult.Status = (int)Status.Error;
+                orderListResult.Error = Error.NoInputData.ToString();
+                return orderListResult;
             }
 
             var returnData = this.ReadData<List<OrderModel>>(query, queryValues);
             orderListResult.Data = returnData;
             orderListResult.Status = (int)Status.OK;
             orderListResult.Error = string.Empty;
+            if (returnData == null)
+            {
+                orderListResult.Status = (int)Status.Error;
+                orderListResult.Error = Error.ConnectionToDBFaild.ToString();
+            }
 
             return orderListResult;
         }
@@ -762,6 +784,11 @@ WHERE R.USER_ID = @p0";
 
             var returnData = this.ReadData<List<OrderDetailModel>>(query, queryValues);
             orderListResult.Data = returnData;
+            if (returnData == null)
+            {
+                orderListResult.Status = (int)Status.Error;
+                orderListResult.Error = Error.ConnectionToDBFaild.ToString();
+            }
 
             return orderListResult;
         }
@@ -808,6 +835,12 @@ WHERE R.USER_ID = @p0";
                 }
             }
 
+            if (emailDt == null || emailDt.Count() == 0)
+            {
+                updateResult.Status = (int)Status.Error;
+                updateResult.Error = Error.Error.ToString();
+                return updateResult;
+            }
             htmlTextInto = "<p style='font-family:arial;font-size:14px;'>" +
                         "Gentile " + emailDt.First().NAME + ", " +
                         "<br/>" +
@@ -842,6 +875,12 @@ WHERE R.USER_ID = @p0";
             string queryLogin = "exec RecoverPassword @p0";
             UserModel uu = this.ReadDataNew<UserModel>(queryLogin, resetPasswordRequest.Email);
 
+            if (uu == null)
+            {
+                updateResult.Status = (int)Status.Error;
+                updateResult.Error = Error.Error.ToString();
+                return updateResult;
+            }
 
             htmlText = "<p style='font-family:arial;font-size:14px;'>" +
                 "Email: " + resetPasswordRequest.Email +

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Data;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace WcfTalvaZa.Tests
@@ -49,6 +50,8 @@ namespace WcfTalvaZa.Tests
 
             gateway.Parameters = new List<Parameter> { Input("@id", userId, DbType.Int32), Input("@phone", "0039 555", DbType.String) };
             gateway.ExecuteNoQuery("UPDATE Users SET PHONE = @phone WHERE USER_ID = @id");
+            Assert.Equal("0039 555", gateway.ExecuteScalar("SELECT PHONE FROM Users WHERE USER_ID = @id"));
+            gateway.Parameters = new List<Parameter> { new Parameter("@id", userId) };
             Assert.Equal("0039 555", gateway.ExecuteScalar("SELECT PHONE FROM Users WHERE USER_ID = @id"));
         }
 
@@ -109,6 +112,12 @@ namespace WcfTalvaZa.Tests
             Assert.Equal(2, sql.executeScalarQuery("SELECT count(*) FROM Restaurant"));
             Assert.Equal("Pizza Roma", sql.executeDataTableFromQuery("SELECT TITLE FROM Restaurant WHERE HIGHLIGHTS = '3'").Rows[0][0]);
             Assert.Equal(1, sql.executeNoQuery("UPDATE Restaurant SET SEARCHTEXT = 'pizza' WHERE RESTAURANT_ID = 2"));
+
+            sql.addParameter("@bytes", SQLServer.SqlDataType.VarBinary, SQLServer.SqlParameterDirection.Input, new byte[] { 1, 2, 3 });
+            sql.addParameter("@none", SQLServer.SqlDataType.VarChar, SQLServer.SqlParameterDirection.Input, null);
+            DataRow row = sql.executeDataTableFromQuery("SELECT @bytes, @none").Rows[0];
+            Assert.Equal(new byte[] { 1, 2, 3 }, row[0]);
+            Assert.Equal(DBNull.Value, row[1]);
         }
 
         [Fact]
@@ -131,7 +140,9 @@ namespace WcfTalvaZa.Tests
         [Fact]
         public void executeTransaction_commits_all_statements()
         {
-            int userId = (int)Service.SignUp("Rita")["UserId"];
+            JObject user = Service.SignUp("Rita");
+            int userId = (int)user["UserId"];
+            string email = (string)user["Email"];
             SQLServer sql = new SQLServer(ConnectionString);
             sql.addSPInTransaction("AddToFavourites");
             sql.addParameterInTransaction(SQLServer.SqlDataType.Int, userId);
@@ -140,8 +151,17 @@ namespace WcfTalvaZa.Tests
             sql.addParameterInTransaction(SQLServer.SqlDataType.Int, userId, "@p_user");
             sql.addParameterInTransaction(SQLServer.SqlDataType.Int, 2, "@p_restaurant");
             sql.addQueryInTransaction("UPDATE Users SET LAST_LOGIN = 'oggi' WHERE USER_ID = " + userId);
+            sql.addSPInTransaction("UpdateUser");
+            foreach (object value in new object[] { null, "x", email, "Rita", null, userId })
+            {
+                sql.addParameterInTransaction(SQLServer.SqlDataType.VarChar, value);
+            }
+            sql.addSPInTransaction("RemoveFavourite");
+            sql.addParameterInTransaction(SQLServer.SqlDataType.Int, userId, "@p_user");
+            sql.addParameterInTransaction(SQLServer.SqlDataType.Int, null, "@p_restaurant");
             Assert.True(sql.executeTransaction() > 0, sql.ExceptionMessage);
             Assert.Equal(2, Favourites(userId));
+            Assert.Equal(1, sql.executeScalarQuery("SELECT count(*) FROM Users WHERE USER_ID = " + userId + " AND COUNTRY IS NULL AND PHONE IS NULL"));
         }
 
         [Fact]
@@ -166,10 +186,13 @@ namespace WcfTalvaZa.Tests
             int userId = (int)Service.SignUp("Tina")["UserId"];
             string where = " WHERE USER_ID = " + userId;
             SQLServer sql = new SQLServer(ConnectionString);
-            sql.addQueryInTransaction("UPDATE Users SET NAME = 'Tina T'" + where);
+            sql.addQueryInTransaction("UPDATE Users SET NAME = NAME + ' T'" + where);
             sql.addQueryInTransaction("UPDATE Users SET LAST_LOGIN = 'ieri'" + where);
             Assert.True(sql.executeTransaction() > 0, sql.ExceptionMessage);
             Assert.Equal(1, sql.executeScalarQuery("SELECT count(*) FROM Users" + where + " AND NAME = 'Tina T' AND LAST_LOGIN = 'ieri'"));
+            sql.addQueryInTransaction("UPDATE Users SET LAST_LOGIN = 'oggi'" + where);
+            Assert.True(sql.executeTransaction() > 0, sql.ExceptionMessage);
+            Assert.Equal(1, sql.executeScalarQuery("SELECT count(*) FROM Users" + where + " AND NAME = 'Tina T' AND LAST_LOGIN = 'oggi'"));
 
             SQLServer failing = new SQLServer(ConnectionString);
             failing.addQueryInTransaction("UPDATE Users SET NAME = 'Tina U'" + where);
@@ -210,6 +233,7 @@ namespace WcfTalvaZa.Tests
             Assert.Equal("1", sql.addParameterInQuery(true));
             Assert.Equal("'20240105 09:03:07.040'", sql.addParameterInQuery(new DateTime(2024, 1, 5, 9, 3, 7, 40)));
             Assert.Equal("NULL", sql.addParameterInQuery(DBNull.Value));
+            Assert.Equal("NULL", sql.addParameterInQuery(null));
             Assert.Equal("2.5", sql.addParameterInQuery(2.5m));
             Assert.Equal("{DT '2024-01-05 09:03:07'}", sql.Data2ODBC(new DateTime(2024, 1, 5, 9, 3, 7)));
             Assert.Equal(new DateTime(2024, 1, 5, 9, 3, 7, 40),

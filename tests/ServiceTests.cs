@@ -145,6 +145,10 @@ namespace WcfTalvaZa.Tests
             string mail = Assert.Single(Service.MailsTo((string)user["Email"]));
             Assert.Contains("Subject: recupero password Talvaza", mail);
             Assert.Contains("Password: pw-Gina", mail);
+
+            string unknown = "nobody." + Guid.NewGuid().ToString("N") + "@test.example";
+            Assert.Equal(1, (int)Service.Post("ResetPassword", new { Email = unknown })["Status"]);
+            Assert.Empty(Service.MailsTo(unknown));
         }
 
         [Fact]
@@ -313,6 +317,9 @@ namespace WcfTalvaZa.Tests
             Assert.Contains("<b>" + status + "</b>", mail);
             Assert.Contains("Carbonara N. 2 <br/>Amatriciana N. 1 <br/>", mail);
             Assert.Contains("Roma (RM)", mail);
+
+            JObject unknown = Service.Post("Updatereservation", new { ReservationId = 0, ReservationState = state });
+            Assert.Equal(1, (int)unknown["Status"]);
         }
     }
 }
