@@ -834,13 +834,13 @@ WHERE R.USER_ID = @p0";
                     
                 }
             }
-
-            if (emailDt == null || emailDt.Count() == 0)
+            else
             {
                 updateResult.Status = (int)Status.Error;
                 updateResult.Error = Error.Error.ToString();
                 return updateResult;
             }
+
             htmlTextInto = "<p style='font-family:arial;font-size:14px;'>" +
                         "Gentile " + emailDt.First().NAME + ", " +
                         "<br/>" +
