@@ -49,7 +49,7 @@ namespace WcfTalvaZa
 
         [OperationContract]
         [WebInvoke(Method = "POST", UriTemplate = "RestaurantList", RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json, BodyStyle = WebMessageBodyStyle.Bare)]
-        RestaurantsResponse RestaurantList(RestaurantsByCityRequest restaruantsRequest);
+        RestaurantsResponse RestaurantList(RestaurantsByCityRequest restaurantsRequest);
 
         [OperationContract]
         [WebInvoke(Method = "POST", UriTemplate = "RestaurantDetail", RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json, BodyStyle = WebMessageBodyStyle.Bare)]

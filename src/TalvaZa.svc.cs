@@ -333,16 +333,16 @@ WHERE R.USER_ID = @p0";
             }
             return restForReturn;
         }
-        public RestaurantsResponse RestaurantList(RestaurantsByCityRequest restaruantsRequest)
+        public RestaurantsResponse RestaurantList(RestaurantsByCityRequest restaurantsRequest)
         {
             RestaurantsResponse restaurants = new RestaurantsResponse();
             string query = string.Empty;
             object[] queryValues = new object[0];
             int type;
-            if (restaruantsRequest != null && int.TryParse(restaruantsRequest.Type, out type))
+            if (restaurantsRequest != null && int.TryParse(restaurantsRequest.Type, out type))
             {
                 query = "exec GetRestaurants @p0, @p1, @p2";
-                queryValues = new object[] { restaruantsRequest.UserId, restaruantsRequest.City, type };
+                queryValues = new object[] { restaurantsRequest.UserId, restaurantsRequest.City, type };
             }
             else
             {
@@ -371,7 +371,7 @@ WHERE R.USER_ID = @p0";
             if (user != null)
             {
                 bool created = false;
-                bool emailAlreadUsed = false;
+                bool emailAlreadyUsed = false;
                 using (SqlConnection cn = new SqlConnection(connectionString))
                 {
                     using (SqlCommand cmd = new SqlCommand("CreateUser", cn))
@@ -418,19 +418,19 @@ WHERE R.USER_ID = @p0";
                         cn.Close();
 
                         created = (bool)cmd.Parameters["@Created"].Value;
-                        emailAlreadUsed = (bool)cmd.Parameters["@EmailAlreadyUsed"].Value;
+                        emailAlreadyUsed = (bool)cmd.Parameters["@EmailAlreadyUsed"].Value;
 
                         if (created)
                         {
                             string queryLogin = "exec LoginUser @p0, @p1";
                             this.ReadData<UserModel>(queryLogin, user.EMAIL, user.PASSWORD);
-                            UserModel uu = this.ReadDataNew<UserModel>(queryLogin, user.EMAIL, user.PASSWORD);
+                            UserModel createdUser = this.ReadDataNew<UserModel>(queryLogin, user.EMAIL, user.PASSWORD);
 
                             signupResult.Status = (int)Status.OK;
                             signupResult.Error = string.Empty;
-                            signupResult.Data = uu;
+                            signupResult.Data = createdUser;
                         }
-                        else if (emailAlreadUsed)
+                        else if (emailAlreadyUsed)
                         {
                             signupResult.Status = (int)Status.Error;
                             signupResult.Error = "Attenzione email già presente! Inserire nuova Email";
@@ -452,7 +452,7 @@ WHERE R.USER_ID = @p0";
         }
         public OrderResponse Order(OrderRequest order)
         {
-            string htmlTextInto = "";
+            string htmlText = "";
             string userEmail = "";
             string restEmail = "";
             string mailSubject = "";
@@ -558,7 +558,7 @@ WHERE R.USER_ID = @p0";
                     }
                 }
 
-                htmlTextInto = "<p style='font-family:arial;font-size:14px;'>" +
+                htmlText = "<p style='font-family:arial;font-size:14px;'>" +
                         "Gentile " + order.NomeUtente + ", " +
                         "<br/>" +
                         "<br/> la tua prenotazione è stata inviata ed è <b>IN ATTESA </b> di convalida " +
@@ -577,8 +577,8 @@ WHERE R.USER_ID = @p0";
                         detailOrder +
                         "</p>";
                 MailUtils mu = new MailUtils();
-                mu.sendWithToMail(htmlTextInto, userEmail, mailSubject);
-                mu.sendWithToMail(htmlTextInto, restEmail, mailSubject);
+                mu.sendWithToMail(htmlText, userEmail, mailSubject);
+                mu.sendWithToMail(htmlText, restEmail, mailSubject);
                 orderResult.Status = (int)Status.OK;
                 orderResult.Error = string.Empty;
             }
@@ -732,11 +732,11 @@ WHERE R.USER_ID = @p0";
 
                         string queryLogin = "exec LoginUser @p0, @p1";
 
-                        UserModel uu = this.ReadDataNew<UserModel>(queryLogin, user.EMAIL, user.PASSWORD);
+                        UserModel updatedUser = this.ReadDataNew<UserModel>(queryLogin, user.EMAIL, user.PASSWORD);
 
                         updateResult.Status = (int)Status.OK;
                         updateResult.Error = string.Empty;
-                        updateResult.Data = uu;
+                        updateResult.Data = updatedUser;
                     }
                 }
             }
@@ -750,9 +750,9 @@ WHERE R.USER_ID = @p0";
 
         public ResponseBase SegnalaLocale(SegnalaLocaliRequest locale)
         {
-            string htmlTextInto;
-            ResponseBase updateResult = new ResponseBase();
-            htmlTextInto = "<p style='font-family:arial;font-size:14px;'>" +
+            string htmlText;
+            ResponseBase reportResult = new ResponseBase();
+            htmlText = "<p style='font-family:arial;font-size:14px;'>" +
                             "Nome Locale: " + locale.NomeLocale +
                             "<br/> Città: " + locale.CittaLocale +
                             "<br/> Indirizzo: " + locale.IndirizzoLocale +
@@ -764,9 +764,9 @@ WHERE R.USER_ID = @p0";
                             "</p>";
 
             MailUtils mu = new MailUtils();
-            mu.sendMail(htmlTextInto);
+            mu.sendMail(htmlText);
 
-            return updateResult;
+            return reportResult;
         }
 
         public OrderDetailResponse OrderDetail(OrderDetailRequest order)
@@ -795,7 +795,7 @@ WHERE R.USER_ID = @p0";
 
         public ResponseBase Updatereservation(ReservationRequest reservationRequest)
         {
-            string htmlTextInto = "";
+            string htmlText = "";
             string userEmail;
             string mailSubject;
             string detailOrder = "";
@@ -805,7 +805,7 @@ WHERE R.USER_ID = @p0";
             var query = "exec Updatereservation @p0, @p1";
             this.ReadDataNew<object>(query, reservationRequest.ReservationID, reservationRequest.ReservationState);
             var queryMail = "exec GetEmailSendDataForReservation @p0";
-            var emailDt =  this.ReadData<List<EmailDataOrder>>(queryMail, reservationRequest.ReservationID);
+            var emailData =  this.ReadData<List<EmailDataOrder>>(queryMail, reservationRequest.ReservationID);
 
             if (reservationRequest.ReservationState == "S")
             {
@@ -820,13 +820,13 @@ WHERE R.USER_ID = @p0";
 
 
 
-            if(emailDt != null && emailDt.Count() > 0) {
+            if(emailData != null && emailData.Count() > 0) {
 
                 try
                 {
-                    for (int count = 0; count < emailDt.Count(); count++)
+                    for (int count = 0; count < emailData.Count(); count++)
                     {
-                        detailOrder = detailOrder + emailDt.ElementAt(count).FOOD + " N. " + emailDt.ElementAt(count).NUMBER + " <br/>";
+                        detailOrder = detailOrder + emailData.ElementAt(count).FOOD + " N. " + emailData.ElementAt(count).NUMBER + " <br/>";
                     }
                 }
                 catch(Exception)
@@ -841,26 +841,26 @@ WHERE R.USER_ID = @p0";
                 return updateResult;
             }
 
-            htmlTextInto = "<p style='font-family:arial;font-size:14px;'>" +
-                        "Gentile " + emailDt.First().NAME + ", " +
+            htmlText = "<p style='font-family:arial;font-size:14px;'>" +
+                        "Gentile " + emailData.First().NAME + ", " +
                         "<br/>" +
                         "<br/> la tua prenotazione è stata inviata ed è <b>" + mailStatus + "</b>" +
                         "<br/>Riepilogo prenotazione effettuata su Talvaza." +
-                        "<br/><br/>" + emailDt.First().DESCRIPTION +
+                        "<br/><br/>" + emailData.First().DESCRIPTION +
                         "<br/>" +
-                        emailDt.First().CITY + " (" + emailDt.First().COUNTRY + ")" +
+                        emailData.First().CITY + " (" + emailData.First().COUNTRY + ")" +
                         "<br/><br/>Numero Prenotazione: " + reservationRequest.ReservationID +
-                        "<br/>Tavolo: " + emailDt.First().TAVOLO +
-                        "<br/>Data: " + emailDt.First().DATE_RESERVATION +
-                        "<br/>Ora: " + emailDt.First().TIME_RESERVATION +
-                        "<br/>Coperti: " + emailDt.First().PERSON_NUMBER +
-                        "<br/><br/>Note: " + emailDt.First().NOTE +
+                        "<br/>Tavolo: " + emailData.First().TAVOLO +
+                        "<br/>Data: " + emailData.First().DATE_RESERVATION +
+                        "<br/>Ora: " + emailData.First().TIME_RESERVATION +
+                        "<br/>Coperti: " + emailData.First().PERSON_NUMBER +
+                        "<br/><br/>Note: " + emailData.First().NOTE +
                         "<br/><br/>Ordinazione:<br/><br/>" +
                         detailOrder +
                         "</p>";
-            userEmail = emailDt.First().EMAIL;
+            userEmail = emailData.First().EMAIL;
             MailUtils mu = new MailUtils();
-            mu.sendWithToMail(htmlTextInto, userEmail, mailSubject);
+            mu.sendWithToMail(htmlText, userEmail, mailSubject);
 
 
             return updateResult;
@@ -868,32 +868,32 @@ WHERE R.USER_ID = @p0";
 
         public ResponseBase ResetPassword(ResetPasswordRequest resetPasswordRequest)
         {
-            ResponseBase updateResult = new ResponseBase();
+            ResponseBase resetResult = new ResponseBase();
             string htmlText;
 
             string mailSubject = "recupero password Talvaza";
-            string queryLogin = "exec RecoverPassword @p0";
-            UserModel uu = this.ReadDataNew<UserModel>(queryLogin, resetPasswordRequest.Email);
+            string query = "exec RecoverPassword @p0";
+            UserModel user = this.ReadDataNew<UserModel>(query, resetPasswordRequest.Email);
 
-            if (uu == null)
+            if (user == null)
             {
-                updateResult.Status = (int)Status.Error;
-                updateResult.Error = Error.Error.ToString();
-                return updateResult;
+                resetResult.Status = (int)Status.Error;
+                resetResult.Error = Error.Error.ToString();
+                return resetResult;
             }
 
             htmlText = "<p style='font-family:arial;font-size:14px;'>" +
                 "Email: " + resetPasswordRequest.Email +
-                "<br/><br/> Password: " + uu.PASSWORD +
+                "<br/><br/> Password: " + user.PASSWORD +
                 "</p>";
 
             MailUtils mu = new MailUtils();
             mu.sendWithToMail(htmlText, resetPasswordRequest.Email, mailSubject);
 
-            updateResult.Status = (int)Status.OK;
-            updateResult.Error = string.Empty;
+            resetResult.Status = (int)Status.OK;
+            resetResult.Error = string.Empty;
 
-            return updateResult;
+            return resetResult;
         }
 
         public MenuResponse GetMenuRistoratore(RestaurantRequest restaurantRequest)
