@@ -414,7 +414,7 @@ WHERE R.USER_ID = @p0";
                         cmd.Parameters.Add(pEmailAlreadyUsed);
 
                         cn.Open();
-                        SqlDataReader reader = cmd.ExecuteReader();
+                        cmd.ExecuteReader();
                         cn.Close();
 
                         created = (bool)cmd.Parameters["@Created"].Value;
@@ -552,7 +552,7 @@ WHERE R.USER_ID = @p0";
                             cmd.Parameters.Add(fParam);
 
                             cn.Open();
-                            SqlDataReader reader = cmd.ExecuteReader();
+                            cmd.ExecuteReader();
                             cn.Close();
                         }
                     }
@@ -727,7 +727,7 @@ WHERE R.USER_ID = @p0";
                         uParam.Value = user.USER_ID;
                         cmd.Parameters.Add(uParam);
                         cn.Open();
-                        SqlDataReader reader = cmd.ExecuteReader();
+                        cmd.ExecuteReader();
                         cn.Close();
 
                         string queryLogin = "exec LoginUser @p0, @p1";
