@@ -199,7 +199,7 @@ namespace WcfTalvaZa
                 DBConn.Open();
                 oComm.CommandTimeout = this.DB_COMMAND_TIMEOUT;
 
-                int retVal = Convert.ToInt32(oComm.ExecuteNonQuery());
+                int retVal = oComm.ExecuteNonQuery();
 
                 return retVal;
 
@@ -1183,12 +1183,10 @@ namespace WcfTalvaZa
         /// <returns>bool</returns>
         public bool CheckSqlUser(string ConnectionString, string UserName, string UserPwd)
         {
-            SqlConnection sqlUserConnection = new SqlConnection();
             SqlConnectionStringBuilder builder = new SqlConnectionStringBuilder(ConnectionString);
 
             builder.UserID = UserName;
             builder.Password = UserPwd;
-            ConnectionString = builder.ConnectionString;
             return CheckConnection(builder.ConnectionString);
         }
     }
